@@ -143,6 +143,7 @@ namespace Torvoza.Report.Server
             AddAction("Torvoza.Report.Server.BLL.ReportScheme", "SaveAsScheme", ReportScheme.SaveAsScheme);
             AddAction("Torvoza.Report.Server.BLL.ReportScheme", "ExistsBySchemeName", ReportScheme.ExistsBySchemeName);
             AddAction("Torvoza.Report.Server.BLL.ReportScheme", "SaveToBillPublicScheme", ReportScheme.SaveToBillPublicScheme);
+            AddAction("Torvoza.Report.Server.BLL.ReportScheme", "SaveSchemeAndApplyAll", ReportScheme.SaveSchemeAndApplyAll);
             AddAction("Torvoza.Report.Server.BLL.GoodsSize", "GetSizeData", GoodsSize.GetSizeData);
             AddAction("Torvoza.Report.Server.BLL.GoodsSize", "GetSizeDataByGoods_No", GoodsSize.GetSizeDataByGoods_No);
             AddAction("Torvoza.Report.Server.BLL.GoodsSize", "GetSizeClassByGoods_No", GoodsSize.GetSizeClassByGoods_No);

@@ -402,13 +402,13 @@ namespace Torvoza.Report.Server
 
             #region 档案路径处理
 
-            string pathName = string.Format("{0}Data\\", AppDomain.CurrentDomain.BaseDirectory);
+            string pathName = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
             if (!System.IO.Directory.Exists(pathName))
             {
                 System.IO.Directory.CreateDirectory(pathName);
             }
             DeleteTempFile(pathName);
-            string fileName = string.Format("Data\\{0}_{1}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"), id);
+            string fileName = System.IO.Path.Combine("Data", string.Format("{0}_{1}.xlsx", DateTime.Now.ToString("yyyyMMddHHmmss"), id));
 
             #endregion
 
@@ -447,7 +447,7 @@ namespace Torvoza.Report.Server
 
             PluginManager.PluginManager pManager = new PluginManager.PluginManager()
             {
-                PluginPath = AppDomain.CurrentDomain.BaseDirectory + "bin\\Enhancement"
+                PluginPath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bin", "Enhancement")
             };
             ReportServerExtendObject expObj = null;
 

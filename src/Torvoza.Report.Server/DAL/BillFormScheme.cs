@@ -1,9 +1,7 @@
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Torvoza.Common.Dal;
-using Torvoza.Common.QueryManager;
 using Torvoza.Controls;
-using Torvoza.Common.GenericCommon;
 using Torvoza.Core;
 
 namespace Torvoza.Report.Server

@@ -1090,7 +1090,7 @@ namespace Torvoza.Report.Server
 
         public void AddPostUser(BaseOutputItemSelectProperties output, string dataAlias = "A", string postUserAlias = "RP")
         {
-            output.AddOutputItem("PostedDate", "审核", string.Format("{0}.Posted", dataAlias), true);
+            output.AddOutputItem("Posted", "审核", string.Format("{0}.Posted", dataAlias), true);
 
             if (version == VersionEnum.V30)
                 output.AddOutputItem("PostedDate", "审核日期", string.Format("CONVERT(VARCHAR(10), {0}.PostedDate, 120)", dataAlias), true);

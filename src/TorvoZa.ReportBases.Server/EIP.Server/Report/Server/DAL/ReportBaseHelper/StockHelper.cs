@@ -5,10 +5,7 @@ using System.Data;
 using System.Data.Common;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using Torvoza.Core;
-using Torvoza.Eip.DAL.Advance;
-using Torvoza.Eip.DAL.Common;
 using Torvoza.Eip.DAL.Controls;
-using Torvoza.Eip.DAL.Report;
 using Torvoza.EIP.Business;
 
 namespace Torvoza.Report.Server.DAL
@@ -322,7 +319,7 @@ namespace Torvoza.Report.Server.DAL
             strSql.AppendLine(", CASE S.Posted WHEN 1 THEN '已审核' ELSE '未审核' END, R.StockItemNo, W.Warehouse_na,'','', S.Customer_Id, CT.Abbrev");
             strSql.AppendLine(", A.Goods_no, A.ColorId, A.Long");
             strSql.AppendFormat(", {0} Quantity", SizeHelper.GetSizeSumAddField(sizeCount, "r."));
-            strSql.AppendFormat(", {0}", SizeHelper.GetSizeSinglSumAsField(sizeCount, "r."));
+            strSql.AppendFormat(", {0}", SizeHelper.GetSizeSinglSumAsField(sizeCount, "r.")).AppendLine();
             strSql.AppendLine("FROM [" + stockTable + "] A");
             strSql.AppendLine("     LEFT JOIN OccupyStockDetail R ON A.BillID = R.BillID AND a.Warehouse_No = r.StockItemNo AND A.Goods_No = r.Goods_No AND A.ColorID = r.ColorID AND A.Long = r.Long");
             strSql.AppendLine("     LEFT JOIN Sorting S ON R.BillType = 'Sorting' AND S.SortingID = R.BillID");
