@@ -3,8 +3,9 @@
 -- 报表方案
 CREATE TABLE ReportScheme (SchemeID VARCHAR(50) NOT NULL PRIMARY KEY, SchemeName NVARCHAR(100), SchemeDescription NVARCHAR(200),
     ModuleID VARCHAR(100), UserNo VARCHAR(20), IsDefault BIT DEFAULT 0, IsPublic BIT DEFAULT 0);
-CREATE TABLE ReportSchemeField (SchemeID VARCHAR(50) NOT NULL, FieldName NVARCHAR(100), OrderIndex INT, Area INT, FieldID VARCHAR(100), IsMust INT);
-CREATE TABLE ReportSchemeData (SchemeID VARCHAR(50) NOT NULL, Name VARCHAR(100), Data NVARCHAR(4000));
+-- 方案的栏位与附加数据随方案删除
+CREATE TABLE ReportSchemeField (SchemeID VARCHAR(50) NOT NULL REFERENCES ReportScheme (SchemeID) ON DELETE CASCADE, FieldName NVARCHAR(100), OrderIndex INT, Area INT, FieldID VARCHAR(100), IsMust INT);
+CREATE TABLE ReportSchemeData (SchemeID VARCHAR(50) NOT NULL REFERENCES ReportScheme (SchemeID) ON DELETE CASCADE, Name VARCHAR(100), Data NVARCHAR(4000));
 CREATE TABLE ReportOutputItemCustomize (ModuleType VARCHAR(50), FieldName VARCHAR(100), Caption NVARCHAR(100), BeforeFieldName VARCHAR(100),
     RightID VARCHAR(100), IsRemove BIT DEFAULT 0);
 -- 使用中的自定义栏位 (ModuleType: Goods / Customer)
@@ -33,7 +34,7 @@ CREATE VIEW vGoodsSize AS
 CREATE TABLE Customer (Customer_ID VARCHAR(20) NOT NULL PRIMARY KEY, Customer_Na NVARCHAR(100), Abbrev NVARCHAR(50), VipUseGroup VARCHAR(20));
 CREATE TABLE CustomerVip (VIP VARCHAR(30) NOT NULL PRIMARY KEY, Name NVARCHAR(50), Customer_ID VARCHAR(20), OriginalCustomer VARCHAR(20));
 CREATE TABLE Warehouse (Warehouse_No VARCHAR(20) NOT NULL PRIMARY KEY, Warehouse_Na NVARCHAR(50), Tag BIT DEFAULT 0);
-CREATE TABLE Accounting (AccountingID VARCHAR(20) NOT NULL PRIMARY KEY, Accounting_Na NVARCHAR(50));
+CREATE TABLE Accounting (AccountingID VARCHAR(20), Accounting_Na NVARCHAR(50));
 
 -- 库存 (IsWay = 1 为在途) 与价格、成本、会员消费
 CREATE TABLE Stock (Warehouse_No VARCHAR(20), Goods_No VARCHAR(30), ColorID VARCHAR(20), Long VARCHAR(10), Stock_Date DATETIME, IsWay BIT DEFAULT 0, S1 INT, S2 INT, S3 INT, S4 INT, S5 INT, S6 INT, S7 INT, S8 INT, S9 INT, S10 INT);
