@@ -34,13 +34,13 @@ namespace SqlServerStandIn
             { "p_VipGetIntegral", new[] { "Vip", "VipTable", "StartDate", "EndDate", "ReturnUsable", "OnlyCalcAddIntegral", "IsUsabeIntegral", "DataTable" } },
         };
 
-        public static Batch Execute(StandInConnection conn, string name, SqliteParameterCollection parameters)
+        public static Batch Execute(StandInConnection conn, string name, StandInParameterCollection parameters)
         {
             string[] known;
             if (!Parameters.TryGetValue(name, out known))
                 throw new InvalidOperationException(string.Format("Could not find stored procedure '{0}'.", name));
-            var values = new Dictionary<string, SqliteParameter>(StringComparer.OrdinalIgnoreCase);
-            foreach (SqliteParameter p in parameters)
+            var values = new Dictionary<string, StandInParameter>(StringComparer.OrdinalIgnoreCase);
+            foreach (StandInParameter p in parameters)
             {
                 string key = p.ParameterName.TrimStart('@');
                 if (!known.Contains(key, StringComparer.OrdinalIgnoreCase))

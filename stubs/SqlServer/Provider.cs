@@ -20,7 +20,7 @@ namespace SqlServerStandIn
 
         public override DbConnection CreateConnection() { return new StandInConnection(); }
         public override DbCommand CreateCommand() { return new StandInCommand(); }
-        public override DbParameter CreateParameter() { return new SqliteParameter(); }
+        public override DbParameter CreateParameter() { return new StandInParameter(); }
     }
 
     public sealed class StandInConnection : DbConnection
@@ -98,7 +98,7 @@ namespace SqlServerStandIn
 
     public sealed class StandInCommand : DbCommand
     {
-        private readonly SqliteCommand holder = new SqliteCommand();
+        private readonly StandInParameterCollection parameters = new StandInParameterCollection();
 
         public override string CommandText { get; set; }
         public override int CommandTimeout { get; set; }
@@ -107,8 +107,8 @@ namespace SqlServerStandIn
         public override UpdateRowSource UpdatedRowSource { get; set; }
         protected override DbConnection DbConnection { get; set; }
         protected override DbTransaction DbTransaction { get; set; }
-        protected override DbParameterCollection DbParameterCollection { get { return holder.Parameters; } }
-        protected override DbParameter CreateDbParameter() { return new SqliteParameter(); }
+        protected override DbParameterCollection DbParameterCollection { get { return parameters; } }
+        protected override DbParameter CreateDbParameter() { return new StandInParameter(); }
         public override void Cancel() { }
         public override void Prepare() { }
 
@@ -118,8 +118,8 @@ namespace SqlServerStandIn
             if (conn == null || conn.State != ConnectionState.Open)
                 throw new InvalidOperationException("ExecuteNonQuery requires an open and available Connection.");
             if (CommandType == CommandType.StoredProcedure)
-                return Procedures.Execute(conn, CommandText, holder.Parameters);
-            return TSql.Execute(conn, CommandText, holder.Parameters);
+                return Procedures.Execute(conn, CommandText, parameters);
+            return TSql.Execute(conn, CommandText, parameters);
         }
 
         public override int ExecuteNonQuery() { return Run().Affected; }

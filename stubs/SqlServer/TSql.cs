@@ -29,7 +29,7 @@ namespace SqlServerStandIn
         private static readonly string[] Verbs = { "SELECT", "INSERT", "UPDATE", "DELETE" };
 
         /// <summary>Runs a batch of T-SQL on the connection, in its open transaction if it has one.</summary>
-        public static Batch Execute(StandInConnection conn, string sql, SqliteParameterCollection parameters)
+        public static Batch Execute(StandInConnection conn, string sql, StandInParameterCollection parameters)
         {
             var batch = new Batch();
             List<List<Tok>> statements = Split(Tokenize(sql));
@@ -38,7 +38,7 @@ namespace SqlServerStandIn
             return batch;
         }
 
-        private static void Run(StandInConnection conn, List<List<Tok>> statements, ref int i, SqliteParameterCollection parameters, Batch batch)
+        private static void Run(StandInConnection conn, List<List<Tok>> statements, ref int i, StandInParameterCollection parameters, Batch batch)
         {
             List<Tok> s = statements[i++];
             if (!s[0].Is("IF"))
@@ -87,7 +87,14 @@ namespace SqlServerStandIn
                 if (c == '-' && i + 1 < n && sql[i + 1] == '-') { while (i < n && sql[i] != '\n') i++; continue; }
                 if (c == '/' && i + 1 < n && sql[i + 1] == '*') { int e = sql.IndexOf("*/", i + 2, StringComparison.Ordinal); i = e < 0 ? n : e + 2; continue; }
                 int start = i;
-                if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\''))
+                if (c == '0' && i + 1 < n && (sql[i + 1] == 'x' || sql[i + 1] == 'X'))
+                {
+                    // 二进制常量 0x… -> X'…'
+                    i += 2;
+                    while (i < n && Uri.IsHexDigit(sql[i])) i++;
+                    list.Add(new Tok(Kind.Text, "X'" + sql.Substring(start + 2, i - start - 2) + "'"));
+                }
+                else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && sql[i + 1] == '\''))
                 {
                     if (c != '\'') { i++; start = i; }
                     i++;
@@ -174,7 +181,7 @@ namespace SqlServerStandIn
 
         #region 改写与执行
 
-        private static void Translate(StandInConnection conn, List<Tok> s, SqliteParameterCollection parameters, Batch batch)
+        private static void Translate(StandInConnection conn, List<Tok> s, StandInParameterCollection parameters, Batch batch)
         {
             s = Rewrite(new List<Tok>(s));
             Tok first = s[0];
@@ -395,13 +402,13 @@ namespace SqlServerStandIn
             return string.Join(" ", s.Select(t => t.T));
         }
 
-        private static SqliteCommand Command(StandInConnection conn, string sql, SqliteParameterCollection parameters)
+        private static SqliteCommand Command(StandInConnection conn, string sql, StandInParameterCollection parameters)
         {
             SqliteCommand cmd = conn.Inner.CreateCommand();
             cmd.CommandText = sql;
             cmd.Transaction = conn.Current;
             if (parameters != null)
-                foreach (SqliteParameter p in parameters)
+                foreach (StandInParameter p in parameters)
                 {
                     if (p.Direction == ParameterDirection.Output) continue;
                     string name = p.ParameterName.StartsWith("@") ? p.ParameterName : "@" + p.ParameterName;
@@ -411,7 +418,7 @@ namespace SqlServerStandIn
             return cmd;
         }
 
-        internal static void Exec(StandInConnection conn, string sql, SqliteParameterCollection parameters, Batch batch)
+        internal static void Exec(StandInConnection conn, string sql, StandInParameterCollection parameters, Batch batch)
         {
             using (SqliteCommand cmd = Command(conn, sql, parameters))
             using (SqliteDataReader reader = cmd.ExecuteReader())
@@ -445,7 +452,7 @@ namespace SqlServerStandIn
         }
 
         // SELECT … INTO 表：按来源栏位的类型建表，再写入资料
-        private static void SelectInto(StandInConnection conn, string table, string select, SqliteParameterCollection parameters, Batch batch)
+        private static void SelectInto(StandInConnection conn, string table, string select, StandInParameterCollection parameters, Batch batch)
         {
             var probe = new Batch();
             Exec(conn, select, parameters, probe);
