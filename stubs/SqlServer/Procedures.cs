@@ -157,8 +157,9 @@ namespace SqlServerStandIn
 
         private static string CostPrice(string table, string date, string goodsTable)
         {
-            return "SELECT A.Goods_No, A.CostPrice INTO " + table + " FROM GoodsCost A WHERE A.CostDate < " + Literal(date) +
-                   " AND A.CostDate = (SELECT MAX(CostDate) FROM GoodsCost WHERE Goods_No = A.Goods_No AND CostDate < " + Literal(date) + ")" +
+            string before = " < datetime(" + Literal(date) + ")";
+            return "SELECT A.Goods_No, A.CostPrice INTO " + table + " FROM GoodsCost A WHERE datetime(A.CostDate)" + before +
+                   " AND A.CostDate = (SELECT MAX(CostDate) FROM GoodsCost WHERE Goods_No = A.Goods_No AND datetime(CostDate)" + before + ")" +
                    Filter("A.Goods_No", "", goodsTable);
         }
 

@@ -39,7 +39,7 @@ INSERT INTO Color (ColorID, Color) VALUES ('01', '黑'), ('02', '白')
 INSERT INTO GoodsColor (Goods_No, ColorID) VALUES ('G1', '01'), ('G1', '02'), ('G2', '01')
 INSERT INTO [Right] (UserNo, UserName) VALUES ('ADMIN', '管理员'), ('U01', '张三')
 INSERT INTO RightList (RightID) VALUES ('AllowPictureToExcel'), ('BillSchemeGoodsPublicAuthority'), ('BrowseDpPrice'), ('BrowseCostPrice'),
-    ('BrowseFactCostPrice'), ('ReportShowCustomerOutItem'), ('ReportShowVipOutItem'), ('Agoods_Brand')
+    ('BrowseFactCostPrice'), ('ReportShowCustomerOutItem'), ('ReportShowVipOutItem'), ('ReportShowSupplyOutItem'), ('Agoods_Brand')
 INSERT INTO UserRight (UserNo, RightID, Audit) SELECT 'ADMIN', RightID, 1 FROM RightList
 INSERT INTO Warehouse (Warehouse_No, Warehouse_Na, Tag) VALUES ('W01', '总仓', 0), ('W02', '虚拟仓', 1)
 INSERT INTO Customer (Customer_ID, Customer_Na, Abbrev, VipUseGroup) VALUES ('C01', '一店', '一店', 'VG1'), ('C02', '二店', '二店', 'VG1'), ('C03', '三店', '三店', 'VG2')

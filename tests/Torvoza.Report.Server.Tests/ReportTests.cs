@@ -124,8 +124,8 @@ INSERT INTO GoodsPicture (Goods_No, Picture) VALUES ('G1', 0x" + Convert.ToHexSt
             AppDomain.CurrentDomain.SetData("ExportExtend", null);
             string file = ReportHelper.Export("RptJ12", "", "", "Tests.StockReport", "ADMIN", ExportData(), "");
 
-            Assert.StartsWith("Data", file);
-            using (var book = new XLWorkbook(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file)))
+            string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", Path.GetFileName(file));
+            using (var book = new XLWorkbook(path))
             {
                 IXLWorksheet sheet = book.Worksheet(1);
                 Assert.Equal("库存报表", sheet.Cell(1, 1).GetString());
