@@ -258,6 +258,8 @@ namespace SqlServerStandIn
                     continue;
                 }
                 if (t.Is("ISNULL") && i + 1 < s.Count && s[i + 1].T == "(") { s[i] = W("ifnull"); continue; }
+                // 日期以文字存放：CAST(… AS DATETIME) 保持文字
+                if ((t.Is("DATETIME") || t.Is("DATE")) && i > 0 && s[i - 1].Is("AS")) { s[i] = W("TEXT"); continue; }
                 if (t.Is("DATEDIFF") && i + 2 < s.Count && s[i + 2].K == Kind.Word) { s[i + 2] = new Tok(Kind.Text, "'" + s[i + 2].T + "'"); continue; }
                 if (t.Is("IDENTITY") && i + 2 < s.Count && s[i + 2].K == Kind.Word)
                 {

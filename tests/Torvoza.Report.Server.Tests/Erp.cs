@@ -19,12 +19,14 @@ namespace Torvoza.Report.Server.Tests
     /// Does the host's part once for the run: registers the provider, writes the configuration file
     /// and puts the data every test starts from into a new database made from the shipped schema.
     /// </summary>
-    public class Erp
+    public class Erp : IDisposable
     {
+        private readonly string dir;
+
         public Erp()
         {
             DbProviderFactories.RegisterFactory(SqlServerStandInFactory.InvariantName, SqlServerStandInFactory.Instance);
-            string dir = Path.Combine(Path.GetTempPath(), "torvoza-tests-" + Guid.NewGuid().ToString("N"));
+            dir = Path.Combine(Path.GetTempPath(), "torvoza-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             string config = Path.Combine(dir, "host.config");
             File.WriteAllText(config, "<configuration><connectionStrings><add name=\"Torvoza\" connectionString=\"Data Source=" + dir +
@@ -44,6 +46,12 @@ INSERT INTO UserRight (UserNo, RightID, Audit) SELECT 'ADMIN', RightID, 1 FROM R
 INSERT INTO Warehouse (Warehouse_No, Warehouse_Na, Tag) VALUES ('W01', '总仓', 0), ('W02', '虚拟仓', 1)
 INSERT INTO Customer (Customer_ID, Customer_Na, Abbrev, VipUseGroup) VALUES ('C01', '一店', '一店', 'VG1'), ('C02', '二店', '二店', 'VG1'), ('C03', '三店', '三店', 'VG2')
 INSERT INTO Accounting (AccountingID, Accounting_Na) VALUES ('AC1', '总账')");
+        }
+
+        public void Dispose()
+        {
+            Microsoft.Data.Sqlite.SqliteConnection.ClearAllPools();
+            Directory.Delete(dir, true);
         }
 
         public static Database Db { get { return DatabaseService.NewDatabase(); } }
