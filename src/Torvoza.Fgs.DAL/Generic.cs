@@ -17,19 +17,20 @@ namespace Torvoza.Fgs.DAL
 
         public static bool ExistColumn(string tableName, string columnName)
         {
-            Database db = DatabaseService.NewDatabase();
-            DbCommand cmd = db.GetSqlStringCommand("SELECT 1 FROM sys.columns WHERE object_id = object_id(@ObjectName) AND name = @ColumnName");
-            db.AddInParameter(cmd, "@ObjectName", DbType.String, tableName);
-            db.AddInParameter(cmd, "@ColumnName", DbType.String, columnName);
-            return db.ExecuteScalar(cmd) != null;
+            return ExistSysItem("columns", tableName, columnName);
         }
 
         public static bool ExistProcParam(string procName, string paramName)
         {
+            return ExistSysItem("parameters", procName, paramName);
+        }
+
+        private static bool ExistSysItem(string sysView, string objectName, string name)
+        {
             Database db = DatabaseService.NewDatabase();
-            DbCommand cmd = db.GetSqlStringCommand("SELECT 1 FROM sys.parameters WHERE object_id = object_id(@ObjectName) AND name = @ParamName");
-            db.AddInParameter(cmd, "@ObjectName", DbType.String, procName);
-            db.AddInParameter(cmd, "@ParamName", DbType.String, paramName);
+            DbCommand cmd = db.GetSqlStringCommand(string.Format("SELECT 1 FROM sys.{0} WHERE object_id = object_id(@ObjectName) AND name = @Name", sysView));
+            db.AddInParameter(cmd, "@ObjectName", DbType.String, objectName);
+            db.AddInParameter(cmd, "@Name", DbType.String, name);
             return db.ExecuteScalar(cmd) != null;
         }
 

@@ -3,9 +3,7 @@
 // from the stand-in's tables, filtered by the parameters it is given.
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Linq;
-using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
 {

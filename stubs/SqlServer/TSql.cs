@@ -25,7 +25,7 @@ namespace SqlServerStandIn
             public override string ToString() { return T; }
         }
 
-        private static readonly string[] Starters = { "SELECT", "INSERT", "UPDATE", "DELETE", "DROP", "CREATE", "ALTER", "IF", "ELSE", "WITH", "TRUNCATE" };
+        private static readonly string[] Starters = { "SELECT", "INSERT", "UPDATE", "DELETE", "DROP", "CREATE", "ALTER", "IF", "ELSE", "WITH" };
         private static readonly string[] Verbs = { "SELECT", "INSERT", "UPDATE", "DELETE" };
 
         /// <summary>Runs a batch of T-SQL on the connection, in its open transaction if it has one.</summary>
@@ -186,7 +186,6 @@ namespace SqlServerStandIn
             s = Rewrite(new List<Tok>(s));
             Tok first = s[0];
             int verb = MainVerb(s);
-            if (first.Is("TRUNCATE")) { s = new List<Tok> { W("DELETE"), W("FROM"), s[2] }; verb = 0; }
             if (verb >= 0 && s[verb].Is("DELETE")) s = RewriteDelete(s, verb);
             if (verb >= 0 && s[verb].Is("SELECT"))
             {
@@ -206,15 +205,15 @@ namespace SqlServerStandIn
                 int identity = s.FindIndex(t => t.Is("IDENTITY"));
                 if (identity > 0) s.RemoveRange(identity, s.Count - identity);
                 s.Insert(4, W("COLUMN"));
-                Exec(conn, Join(s), parameters, batch);
+                Exec(conn, Join(s), parameters, batch, false);
                 if (identity > 0)
                 {
                     string table = s[2].T, column = s[5].T;
-                    Exec(conn, string.Format("UPDATE {0} SET {1} = r.n FROM (SELECT rowid AS id, ROW_NUMBER() OVER (ORDER BY rowid) AS n FROM {0}) AS r WHERE r.id = {0}.rowid", table, column), parameters, null);
+                    Exec(conn, string.Format("UPDATE {0} SET {1} = r.n FROM (SELECT rowid AS id, ROW_NUMBER() OVER (ORDER BY rowid) AS n FROM {0}) AS r WHERE r.id = {0}.rowid", table, column), parameters, null, false);
                 }
                 return;
             }
-            Exec(conn, Join(s), parameters, batch);
+            Exec(conn, Join(s), parameters, batch, verb >= 0 && !s[verb].Is("SELECT"));
         }
 
         private static int MainVerb(List<Tok> s)
@@ -420,7 +419,7 @@ namespace SqlServerStandIn
             return cmd;
         }
 
-        internal static void Exec(StandInConnection conn, string sql, StandInParameterCollection parameters, Batch batch)
+        internal static void Exec(StandInConnection conn, string sql, StandInParameterCollection parameters, Batch batch, bool countsRows)
         {
             using (SqliteCommand cmd = Command(conn, sql, parameters))
             using (SqliteDataReader reader = cmd.ExecuteReader())
@@ -430,15 +429,8 @@ namespace SqlServerStandIn
                     if (reader.FieldCount > 0 && batch != null) batch.Results.Add(ResultSet.Read(reader, DeclTypes(conn, sql)));
                 } while (reader.NextResult());
                 reader.Close();
-                if (batch != null && reader.RecordsAffected >= 0 && MainVerbIsWrite(sql)) batch.Add(reader.RecordsAffected);
+                if (batch != null && countsRows) batch.Add(reader.RecordsAffected);
             }
-        }
-
-        private static bool MainVerbIsWrite(string sql)
-        {
-            List<Tok> s = Tokenize(sql);
-            int v = MainVerb(s);
-            return v >= 0 && !s[v].Is("SELECT");
         }
 
         private static string[] DeclTypes(StandInConnection conn, string sql)
@@ -457,7 +449,7 @@ namespace SqlServerStandIn
         private static void SelectInto(StandInConnection conn, string table, string select, StandInParameterCollection parameters, Batch batch)
         {
             var probe = new Batch();
-            Exec(conn, select, parameters, probe);
+            Exec(conn, select, parameters, probe, false);
             ResultSet rs = probe.Results[0];
             var columns = rs.Names.Select((name, i) =>
             {
@@ -465,7 +457,7 @@ namespace SqlServerStandIn
                 if (decl.ToUpperInvariant().Contains("CHAR")) decl += " COLLATE NOCASE";
                 return "[" + name + "] " + decl;
             });
-            Exec(conn, string.Format("CREATE TABLE [{0}] ({1})", table, string.Join(", ", columns)), null, null);
+            Exec(conn, string.Format("CREATE TABLE [{0}] ({1})", table, string.Join(", ", columns)), null, null, false);
             string insert = string.Format("INSERT INTO [{0}] VALUES ({1})", table, string.Join(", ", rs.Names.Select((n, i) => "@p" + i)));
             using (SqliteCommand cmd = Command(conn, insert, null))
             {
