@@ -53,12 +53,13 @@ namespace SqlServerStandIn
                 values["SizeCount"].Value = SizeCount(conn).ToString();
                 return batch;
             }
-            string sizes = Sizes(conn, "SUM(S{0}) AS S{0}"), plain = Sizes(conn, "S{0}"), minus = Sizes(conn, "-S{0}");
+            int count = SizeCount(conn);
+            string sizes = Sizes(count, "SUM(S{0}) AS S{0}"), plain = Sizes(count, "S{0}"), minus = Sizes(count, "-S{0}");
             string table = "[" + v("DataTable") + "]", sql;
             switch (name.ToLowerInvariant())
             {
                 case "p_getusablestock":
-                    string holds = "SELECT 'Sorting' AS BillType, A.SortingID AS BillID, A.Warehouse_No, B.Goods_No, B.ColorID, B.Long, " + Sizes(conn, "B.S{0}") +
+                    string holds = "SELECT 'Sorting' AS BillType, A.SortingID AS BillID, A.Warehouse_No, B.Goods_No, B.ColorID, B.Long, " + Sizes(count, "B.S{0}") +
                                    " FROM Sorting A JOIN SortingDetail B ON A.SortingID = B.SortingID WHERE ISNULL(A.Posted, 0) = 0" +
                                    " UNION ALL SELECT BillType, BillID, StockItemNo, Goods_No, ColorID, Long, " + plain + " FROM OccupyStockDetail";
                     string where = Filter("Warehouse_No", v("Warehouse_No"), v("WarehouseTable")) + Filter("Goods_No", v("Goods_No"), v("GoodsTable"));
@@ -131,9 +132,9 @@ namespace SqlServerStandIn
             return Convert.ToInt32(b.Results[0].Rows[0][0]);
         }
 
-        private static string Sizes(StandInConnection conn, string format)
+        private static string Sizes(int count, string format)
         {
-            return string.Join(", ", Enumerable.Range(1, SizeCount(conn)).Select(i => string.Format(format, i)));
+            return string.Join(", ", Enumerable.Range(1, count).Select(i => string.Format(format, i)));
         }
 
         private static string StockRows(string table, bool way, Func<string, string> v)
