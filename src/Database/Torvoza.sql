@@ -3,9 +3,8 @@
 -- 报表方案
 CREATE TABLE ReportScheme (SchemeID VARCHAR(50) NOT NULL PRIMARY KEY, SchemeName NVARCHAR(100), SchemeDescription NVARCHAR(200),
     ModuleID VARCHAR(100), UserNo VARCHAR(20), IsDefault BIT DEFAULT 0, IsPublic BIT DEFAULT 0);
--- 方案的栏位与附加数据随方案删除
-CREATE TABLE ReportSchemeField (SchemeID VARCHAR(50) NOT NULL REFERENCES ReportScheme (SchemeID) ON DELETE CASCADE, FieldName NVARCHAR(100), OrderIndex INT, Area INT, FieldID VARCHAR(100), IsMust INT);
-CREATE TABLE ReportSchemeData (SchemeID VARCHAR(50) NOT NULL REFERENCES ReportScheme (SchemeID) ON DELETE CASCADE, Name VARCHAR(100), Data NVARCHAR(4000));
+CREATE TABLE ReportSchemeField (SchemeID VARCHAR(50) NOT NULL, FieldName NVARCHAR(100), OrderIndex INT, Area INT, FieldID VARCHAR(100), IsMust INT);
+CREATE TABLE ReportSchemeData (SchemeID VARCHAR(50) NOT NULL, Name VARCHAR(100), Data NVARCHAR(4000));
 CREATE TABLE ReportOutputItemCustomize (ModuleType VARCHAR(50), FieldName VARCHAR(100), Caption NVARCHAR(100), BeforeFieldName VARCHAR(100),
     RightID VARCHAR(100), IsRemove BIT DEFAULT 0);
 -- 使用中的自定义栏位 (ModuleType: Goods / Customer)

@@ -1,6 +1,7 @@
 // Part of the SQL Server stand-in (see Provider.cs): plain bodies for the ERP database's stored procedures
 // that the library calls. Each builds the table its DataTable parameter names (or sets its output parameter)
-// from the stand-in's tables, filtered by the parameters it is given.
+// from the stand-in's tables, filtered by the parameters it is given; p_GetPriceByBatch builds none for a
+// customer without rows.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,6 +124,9 @@ namespace SqlServerStandIn
                     throw new InvalidOperationException(string.Format("Could not find stored procedure '{0}'.", name));
             }
             TSql.Execute(conn, sql, null);
+            // p_GetPriceByBatch 没有该客户的商品记录时不建表
+            if (name.Equals("p_GetPriceByBatch", StringComparison.OrdinalIgnoreCase) && TSql.Execute(conn, "SELECT COUNT(1) FROM " + table, null).Results[0].Rows[0][0].Equals(0))
+                TSql.Execute(conn, "DROP TABLE " + table, null);
             return batch;
         }
 

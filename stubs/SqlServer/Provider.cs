@@ -61,7 +61,6 @@ namespace SqlServerStandIn
             if (Inner.DataSource != ":memory:") Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(Inner.DataSource)));
             Inner.Open();
             Functions.Register(Inner);
-            Functions.Exec(Inner, "PRAGMA foreign_keys = ON");
             if (TSql.Execute(this, "SELECT COUNT(1) FROM sqlite_master", null).Results[0].Rows[0][0].Equals(0))
             {
                 Functions.Exec(Inner, "PRAGMA journal_mode=WAL");

@@ -108,17 +108,20 @@ namespace Torvoza.Report.Server.Tests
         [Fact]
         public void J4_save_as_adds_the_public_copy_when_filter_data_asks_and_exists_by_name_finds_it()
         {
-            var data = new
+            object Data(string user) => new
             {
                 ReportSchemeField = new[] { new { FieldName = "货号", OrderIndex = 1 } },
-                FilterData = new[] { new { FilterID = "CurrentUserID", FilterValue = "U01" }, new { FilterID = "SaveToSchemeGoodsPublic", FilterValue = "1" } }
+                FilterData = new[] { new { FilterID = "CurrentUserID", FilterValue = user }, new { FilterID = "SaveToSchemeGoodsPublic", FilterValue = "1" } }
             };
-            string id = SaveAs("GoodsOutputJ4", "U01", "配货单货品字段选择", data);
+            string id = SaveAs("GoodsOutputJ4", "U01", "配货单货品字段选择", Data("U01"));
             Assert.NotEqual("", id);
+            Assert.Equal(new[] { id }, List("GoodsOutputJ4", "U01").Select(r => (string)r["SchemeID"]));
+
+            SaveAs("GoodsOutputJ4", "ADMIN", "配货单货品字段选择", Data("ADMIN"));
             Assert.Equal(new[] { "配货单货品字段选择", "配货单货品字段选择全局方案" }, List("GoodsOutputJ4", "U01").Select(r => (string)r["SchemeName"]).OrderBy(x => x));
 
             Assert.True((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputJ4", UserNo = "U01" }));
-            Assert.False((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputJ4", UserNo = "ADMIN" }));
+            Assert.False((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputJ4", UserNo = "U02" }));
         }
 
         [Fact]
@@ -186,6 +189,7 @@ namespace Torvoza.Report.Server.Tests
             string apply = (string)Erp.Scalar("SELECT SchemeID FROM ReportScheme WHERE ModuleID = 'GoodsOutputApply' AND UserNo = 'U07'");
             DataTable fields = Erp.Query("SELECT FieldID FROM ReportSchemeField WHERE SchemeID = '" + apply + "' ORDER BY OrderIndex");
             Assert.Equal(new[] { "Goods_no", "Goods_Name", "Quantity", "DpPrice", "DpAmount", "Explain", "Brand" }, fields.Rows.Cast<DataRow>().Select(r => (string)r[0]));
+            Assert.Equal(1L, System.Convert.ToInt64(Erp.Scalar("SELECT COUNT(1) FROM ReportScheme a JOIN ReportSchemeField b ON a.SchemeID = b.SchemeID WHERE a.ModuleID = 'GoodsOutputArrival' AND a.UserNo = 'U07' AND b.FieldID = 'TaxRate'")));
 
             var ds = new DataSet();
             DataTable table = ds.Tables.Add("ReportSchemeField");

@@ -100,6 +100,8 @@ INSERT INTO GoodsCost (Goods_No, CostDate, CostPrice) VALUES ('G1', '2026-11-01'
             Assert.Equal(150m, Rows(PriceHelper.GetCustomerGoodsBatchPrice(db, conn, "C01", "", "", goods), "Goods_No").Rows.Cast<DataRow>().Single()["UnitPrice"]);
             DataTable batch = Rows(PriceHelper.GetCustomerGoodsBatchPrice(db, conn, "", customers, "", goods), "Customer_ID");
             Assert.Equal(new object[] { "C01", 150m, "C02", 160m }, batch.Rows.Cast<DataRow>().SelectMany(r => new[] { r["Customer_ID"], r["UnitPrice"] }));
+            batch = Rows(PriceHelper.GetCustomerGoodsBatchPrice(db, conn, "", Work("Customer_ID VARCHAR(20)", "('C03'), ('C01')"), "", goods), "Customer_ID");
+            Assert.Equal(new object[] { "C01", 150m }, batch.Rows.Cast<DataRow>().SelectMany(r => new[] { r["Customer_ID"], r["UnitPrice"] }));
 
             Assert.Equal(85m, Rows(PriceHelper.GetCostPrice(db, conn, "", "2026-12-10", goods), "Goods_No").Rows.Cast<DataRow>().Single()["CostPrice"]);
             Assert.Equal(80m, Rows(PriceHelper.EasyCost_GetCompanyEasyCost(db, conn, "2026-12-05 00:00:00"), "Goods_No").Rows.Cast<DataRow>().Single()["CostPrice"]);

@@ -110,6 +110,10 @@ INSERT INTO ReportOutputItemCustomize (ModuleType, FieldName, Caption, BeforeFie
             Assert.Equal(("审核", "A.Posted"), (posted.Caption, posted.Expression));
             Assert.Equal("#CostAmount#", output.OutputItems[11].Expression);
 
+            var batch = new BaseOutputItemSelectProperties();
+            admin.AddDpPriceBatch(batch, "A.Quantity");
+            Assert.Equal(new[] { "GDP.DpPriceByBatch", "SUM(A.Quantity * GDP.DpPriceByBatch)" }, batch.OutputItems.Select(i => i.Expression));
+
             Assert.Contains("*价", OutputItemHelper.GetExcludeSummaryField());
             Assert.Contains("渠道期货折扣", OutputItemHelper.GetExcludeSummaryField(OutputItemHelper.OutputItemTypeEnum.Customer));
         }

@@ -592,7 +592,7 @@ namespace Torvoza.Report.Server.DAL
 
                     trans = conn.BeginTransaction();
 
-                    if (bSaveToSchemeGoodsPublic)
+                    if (bSaveToSchemeGoodsPublic && bCanSaveToSchemeGoodsPublic)
                     {
                         //存储到共享上
                         if (!schemeName.Contains("货品字段选择全局方案"))
@@ -771,6 +771,7 @@ namespace Torvoza.Report.Server.DAL
 
                     sb.Clear();
                     sb.AppendLine("DELETE ReportSchemeData WHERE SchemeID = @SchemeID");
+                    sb.AppendLine("DELETE ReportSchemeField WHERE SchemeID = @SchemeID");
                     sb.AppendLine("DELETE ReportScheme WHERE SchemeID = @SchemeID");
                     cmd = db.GetSqlStringCommand(sb.ToString());
                     cmd.Connection = conn;
@@ -1563,8 +1564,6 @@ namespace Torvoza.Report.Server.DAL
                 dtBillMustField.Rows.Add("NotTaxPrice", "不含税价");
                 dtBillMustField.Rows.Add("Explain", "说明");
                 dtBillMustField.Rows.Add("MaterialPrice", "物料价");
-                dtBillMustField.Rows.Add("TaxRate", "税率");
-                dtBillMustField.Rows.Add("NotTaxPrice", "不含税价");
                 sModuleName = "厂家到货通知单";
                 //更新其他模块方案
                 bResult = UpdateGoodsSchemeForOtherModuleDetail(conn, trans, userNo, sTargetGoodsModuleID, dtBillMustField, dt, sModuleName);

@@ -991,8 +991,8 @@ namespace Torvoza.Report.Server
             if (!Right.IsHaveRight(UserNo, "BrowseDpPrice"))
                 return;
 
-            output.AddOutputItem("CustomerDpPrice", "渠道吊牌价", string.Format("{0}.DpPriceByRetail", unitPriceAlias), true);
-            output.AddOutputItem("CustomerDpAmount", "渠道吊牌额", string.Format("SUM({0} * {1}.DpPriceByRetail)", quantityFieldName, unitPriceAlias), false);
+            output.AddOutputItem("CustomerDpPrice", "渠道吊牌价", string.Format("{0}.DpPriceByBatch", unitPriceAlias), true);
+            output.AddOutputItem("CustomerDpAmount", "渠道吊牌额", string.Format("SUM({0} * {1}.DpPriceByBatch)", quantityFieldName, unitPriceAlias), false);
         }
 
         /// <summary>

@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.Common;
 using System.Text;
 using Microsoft.Practices.EnterpriseLibrary.Data;
+using Torvoza.Common.Dal;
 using Torvoza.Core;
 using Torvoza.Fgs.DAL;
 
@@ -154,6 +155,8 @@ namespace Torvoza.Report.Server.DAL
             foreach (DataRow row in customers.Rows)
             {
                 var batchTable = GetCustomerGoodsBatchPrice(db, conn, row[0].ToString(), goods_No, goodsTable);
+                if (!Commons.ExistTable(batchTable))
+                    continue;
                 sb.Clear();
                 sb.AppendLine("INSERT INTO [" + custBatchTable + "] (Customer_ID, Goods_No, OriginalDpPrice, DpPrice, UnitPrice, BuPrice, QiPrice, PuPrice, MaiPrice)");
                 sb.AppendLine("SELECT Customer_ID, Goods_No, OriginalDpPrice, DpPrice, UnitPrice, BuPrice, QiPrice, PuPrice, MaiPrice");
