@@ -93,7 +93,7 @@ namespace Torvoza.Report.Server
             {
                 SQL = string.Format("CREATE NONCLUSTERED INDEX PK{0} ON {1} ([{2}])",Guid.NewGuid().ToString().Replace("_",string.Empty).Replace("-",string.Empty), tableName, report.GoodsNoFieldName);
                 cmd = db.GetSqlStringCommand(SQL);
-                cmd.CommandTimeout = 6000;
+                cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
                 db.ExecuteNonQuery(cmd);
             }
 

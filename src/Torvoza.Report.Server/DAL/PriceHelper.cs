@@ -37,7 +37,7 @@ namespace Torvoza.Report.Server.DAL
 
             //  新方案/不含单据明细的量销计算
             var cmd = db.GetStoredProcCommand("p_GetCustomerGoodsRetailPrice");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             db.AddInParameter(cmd, "CustomerTable", DbType.AnsiString, customerTable);
             db.AddInParameter(cmd, "GoodsTable", DbType.AnsiString, goodsTable);
@@ -68,7 +68,7 @@ namespace Torvoza.Report.Server.DAL
 
             //  新方案/不含单据明细的量销计算
             var cmd = db.GetStoredProcCommand("p_GetCustomerGoodsRetailPriceByColorID");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             db.AddInParameter(cmd, "CustomerTable", DbType.AnsiString, customerTable);
             db.AddInParameter(cmd, "GoodsTable", DbType.AnsiString, goodsTable);
@@ -92,7 +92,7 @@ namespace Torvoza.Report.Server.DAL
 
             //  新方案/不含单据明细的量销计算
             var cmd = db.GetStoredProcCommand("p_GetCustomerGoodsRetailPriceBySize");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             db.AddInParameter(cmd, "CustomerTable", DbType.AnsiString, customerTable);
             db.AddInParameter(cmd, "GoodsTable", DbType.AnsiString, goodsTable);
@@ -142,14 +142,14 @@ namespace Torvoza.Report.Server.DAL
             sb.AppendLine("INTO [" + custBatchTable + "]");
             sb.AppendLine("FROM Customer A, Goods B");
             var cmd = db.GetSqlStringCommand(sb.ToString());
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             cmd.ExecuteNonQuery();
             DatabaseService.CreateIndex(db, conn, null, custBatchTable
                 , "Customer_ID, Goods_No", "IX_Customer_ID_Goods_No", true);
             //  计算每个客户的数据情况
             cmd = db.GetSqlStringCommand("SELECT DISTINCT Customer_ID FROM [" + customerTable + "] ORDER BY Customer_ID");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             DataTable customers = db.ExecuteDataSet(cmd).Tables[0];
             foreach (DataRow row in customers.Rows)
@@ -179,7 +179,7 @@ namespace Torvoza.Report.Server.DAL
 
             //  新方案/不含单据明细的量销计算
             var cmd = db.GetStoredProcCommand("p_GetPriceByBatch");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             db.AddInParameter(cmd, "Customer_ID", DbType.AnsiString, customer_ID);
             db.AddInParameter(cmd, "Goods_No", DbType.AnsiString, goods_No);
@@ -205,7 +205,7 @@ namespace Torvoza.Report.Server.DAL
             string dataTable = DatabaseService.NewTempTableName();
 
             var cmd = db.GetStoredProcCommand("pn_GetCostPrice");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             db.AddInParameter(cmd, "CostAccountNo", DbType.AnsiString, costAccountNo);
             db.AddInParameter(cmd, "GoodsTable", DbType.AnsiString, goodsTable);
@@ -289,7 +289,7 @@ namespace Torvoza.Report.Server.DAL
                 Date = Common.GetServerDate();
             string dataTable = DatabaseService.NewTempTableName();
             var cmd = db.GetStoredProcCommand("pn_GetEasyCostPrice");
-            cmd.CommandTimeout = 6000;
+            cmd.CommandTimeout = DatabaseHelper.SQLCOMMAND_TIMEOUT;
             cmd.Connection = conn;
             db.AddInParameter(cmd, "IsCompany", DbType.Boolean, IsCompany);
             db.AddInParameter(cmd, "CustomerTable", DbType.AnsiString, CustomerTable);
