@@ -864,9 +864,9 @@ namespace Torvoza.Report.Server
             CustomizePrefix = captionPrefix + CustomizePrefix;
             foreach (DataRow row in customizeOutputs)
             {
-                string FieldName = ConvertService.ConvertToString(row["FieldName"].ToString()).Trim();
+                string FieldName = ConvertService.ConvertToString(row["FieldName"]).Trim();
                 string BeforeFieldName = row["BeforeFieldName"].ToString();
-                string Caption = GenericCommon.ConvertSBCCaseToDBCCase(ConvertService.ConvertToString(row["Caption"].ToString()).Trim());
+                string Caption = GenericCommon.ConvertSBCCaseToDBCCase(ConvertService.ConvertToString(row["Caption"]).Trim());
                 if (CustomizePrefix.Length > 0)
                 {
                     if (Caption.Length > 0 && !outputData.ContainsValue(CustomizePrefix + Caption))

@@ -344,7 +344,7 @@ namespace Torvoza.Report.Server
         {
             #region 反射取报表
 
-            string CNST_ClassPath;
+            string classPath;
             if (string.IsNullOrEmpty(reportDll))
             {
                 string path;
@@ -354,24 +354,23 @@ namespace Torvoza.Report.Server
                     path = "";
                 moduleID = string.Format("Torvoza.Report.Server.{0}", moduleID);
                 reportDll = string.Format("Torvoza.Report.Server{0}", path);
-                CNST_ClassPath = string.Format("{0}, {1}", moduleID, reportDll);
+                classPath = string.Format("{0}, {1}", moduleID, reportDll);
             }
             else
             {
                 if (!moduleID.Contains('.'))
-                    CNST_ClassPath = string.Format("{0}.{1}, {0}", reportDll, moduleID);
+                    classPath = string.Format("{0}.{1}, {0}", reportDll, moduleID);
                 else
-                    CNST_ClassPath = string.Format("{0}, {1}", moduleID, reportDll);
+                    classPath = string.Format("{0}, {1}", moduleID, reportDll);
             }
 
-            Type type = System.Type.GetType(CNST_ClassPath);
+            Type type = System.Type.GetType(classPath);
             if (type == null)
             {
                 throw new NotFoundReportException(string.Format("文件[{0}.dll]不存在，或类名[{1}]不正确。", reportDll, moduleID));
             }
 
-            object obj = Activator.CreateInstance(type);
-            ReportBase report = obj as ReportBase;
+            ReportBase report = Activator.CreateInstance(type) as ReportBase;
             if (report == null)
             {
                 throw new ErrorReportException(string.Format("[{0}]不符合规则。", reportDll));
@@ -510,8 +509,7 @@ namespace Torvoza.Report.Server
             sbSQL.AppendLine("ORDER BY [" + columnName + "] ASC");
             Database db = DatabaseService.NewDatabase(true);
             DbCommand dbCmd = db.GetSqlStringCommand(sbSQL.ToString());
-            DataSet dsInfo = db.ExecuteDataSet(dbCmd);
-            return dsInfo;
+            return db.ExecuteDataSet(dbCmd);
         }
 
         /// <summary>

@@ -184,9 +184,7 @@ namespace Torvoza.Report.Server.DAL
             db.AddInParameter(cmd, "@ModuleID", DbType.AnsiString, moduleID);
             db.AddInParameter(cmd, "@UserNo", DbType.AnsiString, userNo);
 
-            object result = db.ExecuteScalar(cmd);
-
-            return (int)result == 1;
+            return (int)db.ExecuteScalar(cmd) == 1;
         }
 
         public static bool DeleteBySchemeID(string schemeID)

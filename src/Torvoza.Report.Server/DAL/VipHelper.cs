@@ -103,7 +103,6 @@ namespace Torvoza.Report.Server.DAL
         {
             if (string.IsNullOrWhiteSpace(posCurrentShopID)) return;
 
-            string dataTable = DatabaseService.NewTempTableName();
             StringBuilder sb = new StringBuilder();
 
             sb.Clear();
