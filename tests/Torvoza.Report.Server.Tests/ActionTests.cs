@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Torvoza.Report.Server.Tests
 {
-    /// <summary>J1–J8: the JSON actions, through ActionList.CallAction as the host calls it.</summary>
+    /// <summary>The JSON actions, through ActionList.CallAction as the host calls it.</summary>
     [Collection("ERP")]
     public class ActionTests
     {
@@ -44,7 +44,7 @@ namespace Torvoza.Report.Server.Tests
         }
 
         [Fact]
-        public void J1_dispatch_returns_the_action_result_as_json_and_zipped()
+        public void Dispatch_returns_the_action_result_as_json_and_zipped()
         {
             Assert.Equal("A", (string)Ok("Torvoza.Report.Server.BLL.GoodsSize.GetSizeClassByGoods_No", new { Goods_No = "G1" }));
 
@@ -62,27 +62,27 @@ namespace Torvoza.Report.Server.Tests
         }
 
         [Fact]
-        public void J2_scheme_lists_give_public_schemes_first_and_the_users_with_public_ones()
+        public void Scheme_lists_give_public_schemes_first_and_the_users_with_public_ones()
         {
-            string own = SaveAs("J2", "U01", "个人方案", Fields());
-            Assert.Equal(own, (string)Ok(Scheme + "SelectSchemeByModuleIDAndUserNo", new { ModuleID = "J2", UserNo = "U01" })["Table"][0]["SchemeID"]);
+            string own = SaveAs("RptLists", "U01", "个人方案", Fields());
+            Assert.Equal(own, (string)Ok(Scheme + "SelectSchemeByModuleIDAndUserNo", new { ModuleID = "RptLists", UserNo = "U01" })["Table"][0]["SchemeID"]);
 
-            string shared = SaveAs("J2", "Public", "全局方案", Fields());
-            JToken first = Ok(Scheme + "SelectSchemeByModuleIDAndUserNo", new { ModuleID = "J2", UserNo = "U01" })["Table"];
+            string shared = SaveAs("RptLists", "Public", "全局方案", Fields());
+            JToken first = Ok(Scheme + "SelectSchemeByModuleIDAndUserNo", new { ModuleID = "RptLists", UserNo = "U01" })["Table"];
             Assert.Equal(new[] { shared }, first.Select(r => (string)r["SchemeID"]));
-            Assert.Equal(new[] { shared, own }.OrderBy(x => x), List("J2", "U01").Select(r => (string)r["SchemeID"]).OrderBy(x => x));
-            Assert.Equal(1, (int)List("J2", "U01")[0]["HasSchemeData"]);
+            Assert.Equal(new[] { shared, own }.OrderBy(x => x), List("RptLists", "U01").Select(r => (string)r["SchemeID"]).OrderBy(x => x));
+            Assert.Equal(1, (int)List("RptLists", "U01")[0]["HasSchemeData"]);
         }
 
         [Fact]
         public void Scheme_by_user_ignores_public_schemes_where_the_IsPublic_column_is_missing()
         {
-            string own = SaveAs("J2b", "U01", "个人方案", Fields());
-            SaveAs("J2b", "Public", "全局方案", Fields());
+            string own = SaveAs("RptListsNoPublic", "U01", "个人方案", Fields());
+            SaveAs("RptListsNoPublic", "Public", "全局方案", Fields());
             Erp.Exec("ALTER TABLE ReportScheme DROP COLUMN IsPublic");
             try
             {
-                JToken rows = Ok(Scheme + "SelectSchemeByModuleIDAndUserNo", new { ModuleID = "J2b", UserNo = "U01" })["Table"];
+                JToken rows = Ok(Scheme + "SelectSchemeByModuleIDAndUserNo", new { ModuleID = "RptListsNoPublic", UserNo = "U01" })["Table"];
                 Assert.Equal(new[] { own }, rows.Select(r => (string)r["SchemeID"]));
                 Assert.Null(rows[0]["IsPublic"]);
             }
@@ -93,41 +93,41 @@ namespace Torvoza.Report.Server.Tests
         }
 
         [Fact]
-        public void J3_scheme_fields_come_with_area_and_data_by_id_and_by_name()
+        public void Scheme_fields_come_with_area_and_data_by_id_and_by_name()
         {
-            string id = SaveAs("J3", "U01", "字段方案J3", Fields(new { FieldName = "数量", OrderIndex = 2, Area = 1 }, new { FieldName = "货号", OrderIndex = 1, Area = 2 }));
+            string id = SaveAs("RptFields", "U01", "字段方案", Fields(new { FieldName = "数量", OrderIndex = 2, Area = 1 }, new { FieldName = "货号", OrderIndex = 1, Area = 2 }));
             JToken result = Ok(Scheme + "SelectSchemeFieldBySchemeID", new { SchemeID = id });
             Assert.Equal(new[] { "货号", "数量" }, result["ReportSchemeField"].Select(r => (string)r["FieldName"]));
             Assert.Equal(2, (int)result["ReportSchemeField"][0]["Area"]);
             Assert.Equal("2026-12-01", (string)result["ReportSchemeData"][0]["Data"]);
 
-            JToken byName = Ok(Scheme + "SelectSchemeFieldBySchemeName", new { SchemeName = "字段方案J3" })["Table"];
+            JToken byName = Ok(Scheme + "SelectSchemeFieldBySchemeName", new { SchemeName = "字段方案" })["Table"];
             Assert.Equal(new[] { "货号", "数量" }, byName.Select(r => (string)r["FieldName"]));
         }
 
         [Fact]
-        public void J4_save_as_adds_the_public_copy_when_filter_data_asks_and_exists_by_name_finds_it()
+        public void Save_as_adds_the_public_copy_when_filter_data_asks_and_exists_by_name_finds_it()
         {
             object Data(string user) => new
             {
                 ReportSchemeField = new[] { new { FieldName = "货号", OrderIndex = 1 } },
                 FilterData = new[] { new { FilterID = "CurrentUserID", FilterValue = user }, new { FilterID = "SaveToSchemeGoodsPublic", FilterValue = "1" } }
             };
-            string id = SaveAs("GoodsOutputJ4", "U01", "配货单货品字段选择", Data("U01"));
+            string id = SaveAs("GoodsOutputSaveAs", "U01", "配货单货品字段选择", Data("U01"));
             Assert.NotEqual("", id);
-            Assert.Equal(new[] { id }, List("GoodsOutputJ4", "U01").Select(r => (string)r["SchemeID"]));
+            Assert.Equal(new[] { id }, List("GoodsOutputSaveAs", "U01").Select(r => (string)r["SchemeID"]));
 
-            SaveAs("GoodsOutputJ4", "ADMIN", "配货单货品字段选择", Data("ADMIN"));
-            Assert.Equal(new[] { "配货单货品字段选择", "配货单货品字段选择全局方案" }, List("GoodsOutputJ4", "U01").Select(r => (string)r["SchemeName"]).OrderBy(x => x));
+            SaveAs("GoodsOutputSaveAs", "ADMIN", "配货单货品字段选择", Data("ADMIN"));
+            Assert.Equal(new[] { "配货单货品字段选择", "配货单货品字段选择全局方案" }, List("GoodsOutputSaveAs", "U01").Select(r => (string)r["SchemeName"]).OrderBy(x => x));
 
-            Assert.True((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputJ4", UserNo = "U01" }));
-            Assert.False((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputJ4", UserNo = "U02" }));
+            Assert.True((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputSaveAs", UserNo = "U01" }));
+            Assert.False((bool)Ok(Scheme + "ExistsBySchemeName", new { SchemeName = "配货单货品字段选择", ModuleID = "GoodsOutputSaveAs", UserNo = "U02" }));
         }
 
         [Fact]
-        public void J5_save_replaces_fields_with_area_field_id_and_is_must_and_the_scheme_data()
+        public void Save_replaces_fields_with_area_field_id_and_is_must_and_the_scheme_data()
         {
-            string id = SaveAs("J5", "U01", "保存方案", Fields(new { FieldName = "旧栏位", OrderIndex = 1 }));
+            string id = SaveAs("RptSave", "U01", "保存方案", Fields(new { FieldName = "旧栏位", OrderIndex = 1 }));
             Ok(Scheme + "SaveScheme", new
             {
                 SchemeID = id,
@@ -148,37 +148,37 @@ namespace Torvoza.Report.Server.Tests
             var fields = new[] { new { FieldName = "品名", OrderIndex = 1 } };
             object Filter(string user) => new[] { new { FilterID = "CurrentUserID", FilterValue = user }, new { FilterID = "SaveToSchemeGoodsPublic", FilterValue = "1" } };
 
-            string own = SaveAs("GoodsOutputJ5", "U01", "申请单货品字段选择", Fields());
+            string own = SaveAs("GoodsOutputSave", "U01", "申请单货品字段选择", Fields());
             Ok(Scheme + "SaveScheme", new { SchemeID = own, SchemeData = new { ReportSchemeField = fields, FilterData = Filter("U01") } });
-            Assert.Single(List("GoodsOutputJ5", "U01"));
+            Assert.Single(List("GoodsOutputSave", "U01"));
 
-            string admins = SaveAs("GoodsOutputJ5", "ADMIN", "申请单货品字段选择", Fields());
+            string admins = SaveAs("GoodsOutputSave", "ADMIN", "申请单货品字段选择", Fields());
             Ok(Scheme + "SaveScheme", new { SchemeID = admins, SchemeData = new { ReportSchemeField = fields, FilterData = Filter("ADMIN") } });
-            JToken shared = List("GoodsOutputJ5", "ADMIN").Single(r => (string)r["UserNo"] == "Public");
+            JToken shared = List("GoodsOutputSave", "ADMIN").Single(r => (string)r["UserNo"] == "Public");
             Assert.Equal("申请单货品字段选择全局方案", (string)shared["SchemeName"]);
             Assert.Equal("品名", Erp.Scalar("SELECT FieldName FROM ReportSchemeField WHERE SchemeID = '" + (string)shared["SchemeID"] + "'"));
         }
 
         [Fact]
-        public void J6_manage_sets_default_renames_publishes_and_deletes()
+        public void Manage_sets_default_renames_publishes_and_deletes()
         {
-            string a = SaveAs("J6", "U01", "甲", Fields()), b = SaveAs("J6", "U01", "乙", Fields());
-            Assert.True((bool)Ok(Scheme + "SetDefaultScheme", new { ModuleID = "J6", UserID = "U01", SchemeID = b }));
-            Assert.Equal(b, (string)List("J6", "U01")[0]["SchemeID"]);
+            string a = SaveAs("RptManage", "U01", "甲", Fields()), b = SaveAs("RptManage", "U01", "乙", Fields());
+            Assert.True((bool)Ok(Scheme + "SetDefaultScheme", new { ModuleID = "RptManage", UserID = "U01", SchemeID = b }));
+            Assert.Equal(b, (string)List("RptManage", "U01")[0]["SchemeID"]);
 
             Ok(Scheme + "RenameSchemeNameBySchemeID", new { SchemeID = a, SchemeName = "丙" });
-            Ok(Scheme + "SaveToBillPublicScheme", new { SchemeID = a, ModuleID = "J6", UserID = "U01", bIsPublic = true });
-            JToken renamed = List("J6", "U01").Single(r => (string)r["SchemeID"] == a);
+            Ok(Scheme + "SaveToBillPublicScheme", new { SchemeID = a, ModuleID = "RptManage", UserID = "U01", bIsPublic = true });
+            JToken renamed = List("RptManage", "U01").Single(r => (string)r["SchemeID"] == a);
             Assert.Equal("丙", (string)renamed["SchemeName"]);
             Assert.Equal("Public", (string)renamed["UserNo"]);
             Assert.True((bool)renamed["IsPublic"]);
 
             Ok(Scheme + "DeleteBySchemeID", new { SchemeID = a });
-            Assert.Equal(new[] { b }, List("J6", "U01").Select(r => (string)r["SchemeID"]));
+            Assert.Equal(new[] { b }, List("RptManage", "U01").Select(r => (string)r["SchemeID"]));
         }
 
         [Fact]
-        public void J7_save_and_apply_all_copies_the_goods_fields_to_every_bill_module()
+        public void Save_and_apply_all_copies_the_goods_fields_to_every_bill_module()
         {
             string id = (string)Ok(Scheme + "SaveSchemeAndApplyAll", new
             {
@@ -206,7 +206,7 @@ namespace Torvoza.Report.Server.Tests
         }
 
         [Fact]
-        public void J8_goods_sizes_give_the_size_grid_and_a_goods_sizes_and_class()
+        public void Goods_sizes_give_the_size_grid_and_a_goods_sizes_and_class()
         {
             JToken grid = Ok("Torvoza.Report.Server.BLL.GoodsSize.GetSizeData", new { })["SizeData"];
             Assert.Equal(new[] { "S", "M", "L", null, null }, new[] { "S1", "S2", "S3", "S4", "S5" }.Select(s => (string)grid[0][s]));

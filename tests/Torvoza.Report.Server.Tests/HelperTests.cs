@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Torvoza.Report.Server.Tests
 {
-    /// <summary>J15–J19: the stock, price, VIP, barcode and database helpers, as a report plug-in calls them.</summary>
+    /// <summary>The stock, price, VIP, barcode and database helpers, as a report plug-in calls them.</summary>
     [Collection("ERP")]
     public class HelperTests : IDisposable
     {
@@ -43,7 +43,7 @@ namespace Torvoza.Report.Server.Tests
         }
 
         [Fact]
-        public void J15_stock_tables_and_the_warehouse_stock_occupancy_report()
+        public void Stock_tables_and_the_warehouse_stock_occupancy_report()
         {
             Erp.Exec(@"
 INSERT INTO Warehouse (Warehouse_No, Warehouse_Na) VALUES ('W07', '七仓')
@@ -70,17 +70,17 @@ UPDATE OccupyStockDetail SET BillType = 'OccupyStockDetail' WHERE BillID IN ('OB
             filter.Columns.Add("FilterID");
             filter.Columns.Add("FilterValue");
             filter.Rows.Add("Warehouse_No", "W07");
-            var report = new StockReport { ID = "RptJ15" };
-            ReportHelper.DropReportData("RptJ15");
-            DataSet result = stock.GetWarehouseStockOccupy(report, db, conn, "", DatabaseService.NewTempTableName(), condition, "RptJ15", "", "G1", "", "");
+            var report = new StockReport { ID = "RptStockOccupy" };
+            ReportHelper.DropReportData("RptStockOccupy");
+            DataSet result = stock.GetWarehouseStockOccupy(report, db, conn, "", DatabaseService.NewTempTableName(), condition, "RptStockOccupy", "", "G1", "", "");
             Assert.Equal(2, result.Tables["RecordCount"].Rows[0][0]);
-            DataTable rows = Rows(ReportHelper.GetID("RptJ15", ""), "单号");
+            DataTable rows = Rows(ReportHelper.GetID("RptStockOccupy", ""), "单号");
             Assert.Equal(new object[] { "抢货占用", "OB1", "ADMIN", "管理员", "七仓", 1, "配货占用", "SO1", "U01", "张三", "七仓", 2 },
                          rows.Rows.Cast<DataRow>().SelectMany(r => new[] { r["单据类型"], r["单号"], r["制单人"], r["制单人名称"], r["仓库名称"], r["数量"] }));
         }
 
         [Fact]
-        public void J16_retail_batch_and_cost_prices_over_customer_and_goods_ranges_from_a_bill()
+        public void Retail_batch_and_cost_prices_over_customer_and_goods_ranges_from_a_bill()
         {
             Erp.Exec(@"
 INSERT INTO PriceByBatch (Customer_ID, Goods_No, UnitPrice) VALUES ('C01', 'G1', 150), ('C02', 'G1', 160)
@@ -124,7 +124,7 @@ INSERT INTO CustomerVip (VIP, Name, Customer_ID, OriginalCustomer) VALUES ('V01'
         }
 
         [Fact]
-        public void J17_vip_amount_integral_and_the_shop_condition()
+        public void Vip_amount_integral_and_the_shop_condition()
         {
             Erp.Exec(@"
 DELETE Retail WHERE RetailID IN ('R1', 'R2', 'R3')
@@ -154,7 +154,7 @@ INSERT INTO Retail (RetailID, VIP, Customer_ID, Retail_Date, Amount, Integral) V
         }
 
         [Fact]
-        public void J18_barcode_table_adds_barcode_and_national_barcode_by_type()
+        public void Barcode_table_adds_barcode_and_national_barcode_by_type()
         {
             Erp.Exec("INSERT INTO Barcode (Barcode, Goods_No, ColorID, Long, Size, Type) VALUES ('B100', 'G1', '01', '', 'M', 0), ('GB100', 'G1', '01', '', 'M', 1)");
             string bill = Work("Goods_No VARCHAR(30), ColorID VARCHAR(20), Long VARCHAR(10), Size VARCHAR(20), Quantity INT", "('G1', '01', '', 'M', 2), ('G1', '02', '', 'M', 1)");
@@ -182,7 +182,7 @@ INSERT INTO Retail (RetailID, VIP, Customer_ID, Retail_Date, Amount, Integral) V
         }
 
         [Fact]
-        public void J19_server_date_commands_and_report_sql_helpers()
+        public void Server_date_commands_and_report_sql_helpers()
         {
             Assert.Equal(DateTime.Now.ToString("yyyy-MM-dd"), DAL.Common.GetServerDate());
             Assert.True(DateTime.TryParse(DAL.Common.GetServerDate(DAL.Common.DateTimeType.DateTime), out DateTime now) && now.Date == DateTime.Today);

@@ -6,12 +6,12 @@ using Xunit;
 
 namespace Torvoza.Report.Server.Tests
 {
-    /// <summary>J13–J14: the output items a report plug-in offers, through OutputItemHelper.</summary>
+    /// <summary>The output items a report plug-in offers, through OutputItemHelper.</summary>
     [Collection("ERP")]
     public class OutputItemTests
     {
         [Fact]
-        public void J13_catalogs_carry_the_parent_key_caption_prefix_rights_and_version()
+        public void Catalogs_carry_the_parent_key_caption_prefix_rights_and_version()
         {
             var admin = new OutputItemHelper("ADMIN");
             Dictionary<string, string> customer = admin.GetCustomerOutputItem();
@@ -91,7 +91,7 @@ INSERT INTO ReportOutputItemCustomize (ModuleType, FieldName, Caption, BeforeFie
         }
 
         [Fact]
-        public void J14_output_columns_for_prices_costs_bill_users_and_picture()
+        public void Output_columns_for_prices_costs_bill_users_and_picture()
         {
             var output = new BaseOutputItemSelectProperties();
             var admin = new OutputItemHelper("ADMIN");

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Torvoza.Report.Server.Tests
 {
-    /// <summary>J9–J12: the report engine, through ReportHelper as the host calls it for a report plug-in.</summary>
+    /// <summary>The report engine, through ReportHelper as the host calls it for a report plug-in.</summary>
     [Collection("ERP")]
     public class ReportTests
     {
@@ -38,13 +38,13 @@ INSERT INTO GoodsPicture (Goods_No, Picture) VALUES ('G1', 0x" + Convert.ToHexSt
         }
 
         [Fact]
-        public void J9_a_report_plugin_loads_by_module_id_and_by_dll_and_class()
+        public void A_report_plugin_loads_by_module_id_and_by_dll_and_class()
         {
-            ReportBase byModule = ReportHelper.GetReportInstance("RptJ9", "", "Tests.StockReport");
+            ReportBase byModule = ReportHelper.GetReportInstance("RptLoad", "", "Tests.StockReport");
             Assert.IsType<StockReport>(byModule);
-            Assert.Equal("RptJ9", byModule.ID);
-            Assert.IsType<StockReport>(ReportHelper.GetReportInstance("RptJ9", Dll, "StockReport"));
-            Assert.IsType<StockReport>(ReportHelper.GetReportInstance("RptJ9", Dll, Dll + ".StockReport"));
+            Assert.Equal("RptLoad", byModule.ID);
+            Assert.IsType<StockReport>(ReportHelper.GetReportInstance("RptLoad", Dll, "StockReport"));
+            Assert.IsType<StockReport>(ReportHelper.GetReportInstance("RptLoad", Dll, Dll + ".StockReport"));
         }
 
         [Fact]
@@ -56,11 +56,11 @@ INSERT INTO GoodsPicture (Goods_No, Picture) VALUES ('G1', 0x" + Convert.ToHexSt
         }
 
         [Fact]
-        public void J10_result_data_counts_totals_trims_and_nulls_zeros_and_pages_drop_unused_sizes()
+        public void Result_data_counts_totals_trims_and_nulls_zeros_and_pages_drop_unused_sizes()
         {
-            var report = (StockReport)ReportHelper.GetReportInstance("RptJ10", "", "Tests.StockReport");
+            var report = (StockReport)ReportHelper.GetReportInstance("RptResult", "", "Tests.StockReport");
             report.Warehouse = "W05";
-            ReportHelper.DropReportData("RptJ10");
+            ReportHelper.DropReportData("RptResult");
             DataSet result = report.Query();
             Assert.Equal(new[] { "RecordCount", "TotalData", "SizeClass", "Scheme" }, result.Tables.Cast<DataTable>().Select(t => t.TableName));
             Assert.Equal(3, result.Tables["RecordCount"].Rows[0][0]);
@@ -68,41 +68,41 @@ INSERT INTO GoodsPicture (Goods_No, Picture) VALUES ('G1', 0x" + Convert.ToHexSt
             Assert.Equal("A", result.Tables["SizeClass"].Rows.Cast<DataRow>().Single()[0]);
             Assert.DoesNotContain("RowNumber", result.Tables["Scheme"].Rows.Cast<DataRow>().Select(r => (string)r["ColumnName"]));
 
-            DataTable all = ReportHelper.GetReportDataByPageIndex(report, "RptJ10", 0, 0).Tables[0];
+            DataTable all = ReportHelper.GetReportDataByPageIndex(report, "RptResult", 0, 0).Tables[0];
             Assert.Equal(3, all.Rows.Count);
             Assert.Equal("外套", all.Rows[2]["品名"]);
             Assert.Equal(DBNull.Value, all.Rows[0]["S3"]);
             Assert.DoesNotContain("RowNumber", all.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new[] { "S1", "S2", "S3" }, all.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c.StartsWith("S")));
 
-            DataTable page = ReportHelper.GetReportDataByPageIndex(report, "RptJ10", 2, 2).Tables[0];
+            DataTable page = ReportHelper.GetReportDataByPageIndex(report, "RptResult", 2, 2).Tables[0];
             Assert.Equal("G3", page.Rows.Cast<DataRow>().Single()["货号"]);
-            Assert.Equal(4m, Convert.ToDecimal(ReportHelper.GetTotalData("RptJ10", report.ExcludeSummaryField, 2, 4).Rows[0]["数量"]));
+            Assert.Equal(4m, Convert.ToDecimal(ReportHelper.GetTotalData("RptResult", report.ExcludeSummaryField, 2, 4).Rows[0]["数量"]));
         }
 
         [Fact]
         public void Size_columns_stay_up_to_the_largest_size_class_of_the_goods_shown()
         {
-            ReportBase report = Run("RptJ10b", "W06");
-            DataTable all = ReportHelper.GetReportDataByPageIndex(report, "RptJ10b", 0, 0).Tables[0];
+            ReportBase report = Run("RptSizes", "W06");
+            DataTable all = ReportHelper.GetReportDataByPageIndex(report, "RptSizes", 0, 0).Tables[0];
             Assert.Equal(new[] { "S1", "S2", "S3", "S4", "S5" }, all.Columns.Cast<DataColumn>().Select(c => c.ColumnName).Where(c => c.StartsWith("S")));
             Assert.Equal(6, all.Rows[0]["S5"]);
         }
 
         [Fact]
-        public void J11_column_filter_gives_distinct_values_a_renumbered_copy_and_drops_tables()
+        public void Column_filter_gives_distinct_values_a_renumbered_copy_and_drops_tables()
         {
-            Run("RptJ11");
-            DataTable colors = ReportHelper.GetColumnFilterDistinct(Dll, "RptJ11", "颜色").Tables[0];
+            Run("RptFilter");
+            DataTable colors = ReportHelper.GetColumnFilterDistinct(Dll, "RptFilter", "颜色").Tables[0];
             Assert.Equal(new[] { "01", "02" }, colors.Rows.Cast<DataRow>().Select(r => (string)r[0]));
 
-            Assert.Equal(2, ReportHelper.GetFilterData(Dll, "RptJ11", "RptJ11F", "[颜色] = '01'"));
-            DataTable copy = Erp.Query("SELECT RowNumber, 货号 FROM tempdb.dbo.[RptJ11F] ORDER BY RowNumber");
+            Assert.Equal(2, ReportHelper.GetFilterData(Dll, "RptFilter", "RptFilterCopy", "[颜色] = '01'"));
+            DataTable copy = Erp.Query("SELECT RowNumber, 货号 FROM tempdb.dbo.[RptFilterCopy] ORDER BY RowNumber");
             Assert.Equal(new object[] { 1, "G1", 2, "G3" }, copy.Rows.Cast<DataRow>().SelectMany(r => r.ItemArray));
 
-            ReportHelper.DropReportData("RptJ11F");
-            Assert.Null(Erp.Scalar("SELECT 1 FROM tempdb.sys.tables WHERE name = 'RptJ11F'"));
-            Assert.NotNull(Erp.Scalar("SELECT 1 FROM tempdb.sys.tables WHERE name = 'RptJ11'"));
+            ReportHelper.DropReportData("RptFilterCopy");
+            Assert.Null(Erp.Scalar("SELECT 1 FROM tempdb.sys.tables WHERE name = 'RptFilterCopy'"));
+            Assert.NotNull(Erp.Scalar("SELECT 1 FROM tempdb.sys.tables WHERE name = 'RptFilter'"));
         }
 
         private static DataSet ExportData()
@@ -118,11 +118,11 @@ INSERT INTO GoodsPicture (Goods_No, Picture) VALUES ('G1', 0x" + Convert.ToHexSt
         }
 
         [Fact]
-        public void J12_export_writes_title_header_body_and_total_with_pictures_and_calls_the_enhancement()
+        public void Export_writes_title_header_body_and_total_with_pictures_and_calls_the_enhancement()
         {
-            Run("RptJ12");
+            Run("RptExport");
             AppDomain.CurrentDomain.SetData("ExportExtend", null);
-            string file = ReportHelper.Export("RptJ12", "", "", "Tests.StockReport", "ADMIN", ExportData(), "");
+            string file = ReportHelper.Export("RptExport", "", "", "Tests.StockReport", "ADMIN", ExportData(), "");
 
             string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", Path.GetFileName(file));
             using (var book = new XLWorkbook(path))
@@ -137,14 +137,14 @@ INSERT INTO GoodsPicture (Goods_No, Picture) VALUES ('G1', 0x" + Convert.ToHexSt
                 Assert.Equal(10, sheet.Cell(7, 4).GetDouble());
                 Assert.Equal(2, sheet.Pictures.Count);
             }
-            Assert.Equal("RptJ12/ADMIN/3", AppDomain.CurrentDomain.GetData("ExportExtend"));
+            Assert.Equal("RptExport/ADMIN/3", AppDomain.CurrentDomain.GetData("ExportExtend"));
         }
 
         [Fact]
         public void Export_leaves_pictures_out_for_a_user_without_AllowPictureToExcel()
         {
-            Run("RptJ12b");
-            string file = ReportHelper.Export("RptJ12b", "", "", "Tests.StockReport", "U01", ExportData(), "");
+            Run("RptExportNoPicture");
+            string file = ReportHelper.Export("RptExportNoPicture", "", "", "Tests.StockReport", "U01", ExportData(), "");
             using (var book = new XLWorkbook(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file)))
                 Assert.Empty(book.Worksheet(1).Pictures);
         }
