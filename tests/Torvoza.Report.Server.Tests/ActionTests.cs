@@ -153,16 +153,20 @@ namespace Torvoza.Report.Server.Tests
             Assert.Single(List("GoodsOutputSave", "U01"));
 
             string admins = SaveAs("GoodsOutputSave", "ADMIN", "申请单货品字段选择", Fields());
-            Ok(Scheme + "SaveScheme", new { SchemeID = admins, SchemeData = new { ReportSchemeField = fields, FilterData = Filter("ADMIN") } });
+            var data = new[] { new { Name = "Date", Data = "2026-12-01" } };
+            Ok(Scheme + "SaveScheme", new { SchemeID = admins, SchemeData = new { ReportSchemeField = fields, ReportSchemeData = data, FilterData = Filter("ADMIN") } });
             JToken shared = List("GoodsOutputSave", "ADMIN").Single(r => (string)r["UserNo"] == "Public");
             Assert.Equal("申请单货品字段选择全局方案", (string)shared["SchemeName"]);
             Assert.Equal("品名", Erp.Scalar("SELECT FieldName FROM ReportSchemeField WHERE SchemeID = '" + (string)shared["SchemeID"] + "'"));
+
+            Ok(Scheme + "SaveScheme", new { SchemeID = admins, SchemeData = new { ReportSchemeField = fields, ReportSchemeData = data, FilterData = Filter("ADMIN") } });
+            Assert.Equal(0L, System.Convert.ToInt64(Erp.Scalar("SELECT COUNT(1) FROM ReportSchemeData WHERE SchemeID = '" + (string)shared["SchemeID"] + "'")));
         }
 
         [Fact]
         public void Manage_sets_default_renames_publishes_and_deletes()
         {
-            string a = SaveAs("RptManage", "U01", "甲", Fields()), b = SaveAs("RptManage", "U01", "乙", Fields());
+            string a = SaveAs("RptManage", "U01", "甲", Fields(new { FieldName = "货号", OrderIndex = 1 })), b = SaveAs("RptManage", "U01", "乙", Fields());
             Assert.True((bool)Ok(Scheme + "SetDefaultScheme", new { ModuleID = "RptManage", UserID = "U01", SchemeID = b }));
             Assert.Equal(b, (string)List("RptManage", "U01")[0]["SchemeID"]);
 
@@ -175,6 +179,7 @@ namespace Torvoza.Report.Server.Tests
 
             Ok(Scheme + "DeleteBySchemeID", new { SchemeID = a });
             Assert.Equal(new[] { b }, List("RptManage", "U01").Select(r => (string)r["SchemeID"]));
+            Assert.Equal(0L, System.Convert.ToInt64(Erp.Scalar("SELECT COUNT(1) FROM ReportSchemeField WHERE SchemeID = '" + a + "'")));
         }
 
         [Fact]
@@ -203,6 +208,20 @@ namespace Torvoza.Report.Server.Tests
             BLL.ReportScheme.SaveSchemeAndApplyAll(id, "出货单货品字段选择", "GoodsOutputWout", "U07", true, xml.ToArray());
             Assert.Equal("季节", Erp.Scalar("SELECT FieldName FROM ReportSchemeField WHERE SchemeID = '" + id + "'"));
             Assert.Equal(1L, System.Convert.ToInt64(Erp.Scalar("SELECT COUNT(1) FROM ReportSchemeField WHERE SchemeID = '" + apply + "' AND FieldID = 'Season'")));
+
+            object Admin(string toPublic) => new
+            {
+                SchemeID = "", SchemeName = "出货单货品字段选择", ModuleID = "GoodsOutputWout", UserNo = "ADMIN", IsDefault = true,
+                SchemeData = new
+                {
+                    ReportSchemeField = new[] { new { FieldName = "品牌", OrderIndex = 1, FieldID = "Brand", IsMust = 0 } },
+                    FilterData = new[] { new { FilterID = "CurrentUserID", FilterValue = "ADMIN" }, new { FilterID = "SaveToSchemeGoodsPublic", FilterValue = toPublic } }
+                }
+            };
+            Ok(Scheme + "SaveSchemeAndApplyAll", Admin("1"));
+            string shared = (string)Erp.Scalar("SELECT SchemeID FROM ReportScheme WHERE ModuleID = 'GoodsOutputApply' AND UserNo = 'Public'");
+            Ok(Scheme + "SaveSchemeAndApplyAll", Admin("0"));
+            Assert.Equal(0L, System.Convert.ToInt64(Erp.Scalar("SELECT COUNT(1) FROM ReportSchemeField WHERE SchemeID = '" + shared + "'")));
         }
 
         [Fact]

@@ -194,6 +194,7 @@ namespace Torvoza.Report.Server.DAL
 
             sb.Clear();
             sb.AppendLine("DELETE ReportSchemeData WHERE SchemeID = @SchemeID");
+            sb.AppendLine("DELETE ReportSchemeField WHERE SchemeID = @SchemeID");
             sb.AppendLine("DELETE ReportScheme WHERE SchemeID = @SchemeID");
 
             DbCommand cmd = db.GetSqlStringCommand(sb.ToString());
@@ -716,6 +717,11 @@ namespace Torvoza.Report.Server.DAL
                                 sb.AppendLine("DELETE b ");
                                 sb.AppendLine("     FROM ReportScheme a");
                                 sb.AppendLine("         INNER JOIN ReportSchemeData b ON a.SchemeID = b.SchemeID ");
+                                sb.AppendLine("     WHERE a.UserNo = 'Public' ");
+                                sb.AppendLine("         AND a.ModuleID Like 'GoodsOutput%' ");
+                                sb.AppendLine("DELETE c ");
+                                sb.AppendLine("     FROM ReportScheme a");
+                                sb.AppendLine("         INNER JOIN ReportSchemeField c ON a.SchemeID = c.SchemeID ");
                                 sb.AppendLine("     WHERE a.UserNo = 'Public' ");
                                 sb.AppendLine("         AND a.ModuleID Like 'GoodsOutput%' ");
                                 sb.AppendLine("DELETE a ");
@@ -1782,6 +1788,7 @@ namespace Torvoza.Report.Server.DAL
                 sb.Clear();
                 sb.AppendLine("DELETE ReportScheme WHERE SchemeID = @SchemeID AND UserNo = @UserNo");
                 sb.AppendLine("DELETE ReportSchemeField WHERE SchemeID = @SchemeID");
+                sb.AppendLine("DELETE ReportSchemeData WHERE SchemeID = @SchemeID");
                 DbCommand cmd2 = db.GetSqlStringCommand(sb.ToString());
                 db.AddInParameter(cmd2, "@SchemeID", DbType.AnsiString, scheme);
                 db.AddInParameter(cmd2, "@UserNo", DbType.AnsiString, sUserID);
